@@ -412,7 +412,6 @@ public class GameControl : MonoBehaviour {
 				break;
 			case ')':
 			case '-':
-				mCurChar++;
 				break;
 			default:
 				index = mMark.IndexOf(mCurMusic[mCurChar]);
