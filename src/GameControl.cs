@@ -379,6 +379,10 @@ public class GameControl : MonoBehaviour {
 	#region 音乐项目
 	
 	private void NextSoundmark() {
+		if (mCurMusic.Length == 0) {
+			return;
+		}
+		
 		mCurChar++;
 		if (mCurChar >= mCurMusic.Length) {
 			mCurChar = 0;
