@@ -3,7 +3,7 @@ using UnityEngine;
 public class TileAI : MonoBehaviour
 {
 	/// <summary>
-	/// Units per second squared subtracted from the vertical speed each frame; with ACCRETION 4, a
+	/// Units per second squared subtracted from the vertical speed each frame; with IMPULSE 4, a
 	/// tap's climb peaks after 0.4 s.
 	/// </summary>
 	private const float GRAVITY = 10;  //重力加速度
@@ -11,7 +11,7 @@ public class TileAI : MonoBehaviour
 	/// Replaces the vertical speed outright rather than adding to it, so repeated taps never build
 	/// up speed.
 	/// </summary>
-	private const float ACCRETION = 4; //作用于向上的加速度，暴力一点的词可以叫冲量
+	private const float IMPULSE = 4; //作用于向上的加速度，暴力一点的词可以叫冲量
 
 	public GameConfig.EventListener DieHandler;  // 死亡的处理句柄
 	public GameConfig.EventListener PassHandler; // 通过的处理句柄
@@ -24,7 +24,7 @@ public class TileAI : MonoBehaviour
 	/// <summary>
 	/// Starts at 5.5 so the first frames rise before gravity turns it negative.
 	/// </summary>
-	private float mAcc = 5.5f;				//当前竖直方向的速度
+	private float mSpeed = 5.5f;				//当前竖直方向的速度
 	
 
 
@@ -53,7 +53,7 @@ public class TileAI : MonoBehaviour
 		else if(Input.GetMouseButtonDown(0)){								//如果监听到鼠标按下的事件
 			// Restricting the test to the Bottom layer lets tile and bars overlap in depth without
 			// changing Z.
-			Collider2D hit = Physics2D.OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition), 1 << LayerMask.NameToLayer("Bottom"));
+			Collider2D hit = Physics2D.OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition), 1 << LayerMask.NameToLayer(GameConfig.Bottom));
 			//检测鼠标点击位置，上面有没有碰撞体。并且将检测限定在Bottom层，这样方块就可以上下层级移动。不用改Z值
 			if(hit){														//如果hit不为null
 				if(hit.name == "White")										//如果鼠标点到白色条了
@@ -64,7 +64,7 @@ public class TileAI : MonoBehaviour
 						// pushed.
 						if(transform.position.y<=3.3f)						//如果自己的位置小于自己想要的位置（因为Pillar是上下移动的，所以只有部分区域在某些条件下才执行）
 						{
-							mAcc = ACCRETION;								//获得向上的加速度（就像在空中被人拽了一下一样）
+							mSpeed = IMPULSE;								//获得向上的加速度（就像在空中被人拽了一下一样）
 						}
 					}
 					else													//自己的颜色是false（是black）
@@ -79,7 +79,7 @@ public class TileAI : MonoBehaviour
 					{
 						if(transform.position.y<=3.3f)
 						{
-							mAcc = ACCRETION;
+							mSpeed = IMPULSE;
 						}
 					}
 					else													//同上
@@ -94,8 +94,8 @@ public class TileAI : MonoBehaviour
 		{
 			// This branch is skipped on a frame with a tap, so that frame neither moves nor decays
 			// speed.
-			mAcc -= GRAVITY * Time.deltaTime;								//按重力减小向上的速度
-			transform.Translate(0,mAcc*Time.deltaTime,0);					//根据当前的加速度进行移动
+			mSpeed -= GRAVITY * Time.deltaTime;								//按重力减小向上的速度
+			transform.Translate(0,mSpeed*Time.deltaTime,0);					//根据当前的加速度进行移动
 			transform.position = new Vector3(transform.position.x,transform.position.y,0);	//把自己的Z轴固定为0
 		}
 	}
