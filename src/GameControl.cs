@@ -82,8 +82,8 @@ public class GameControl : MonoBehaviour {
 		GameObject feedback = option.transform.FindChild("btnFeedback").gameObject;
 		UIEventListener.Get(feedback).onClick = feedback_clickHandler;
 		
-		GameObject close = option.transform.FindChild("btnBack").gameObject;
-		UIEventListener.Get(close).onClick = back_clickHandler;
+		GameObject back = option.transform.FindChild("btnBack").gameObject;
+		UIEventListener.Get(back).onClick = back_clickHandler;
 		
 		GameObject pianoclose = piano.transform.FindChild("btnClose").gameObject;
 		UIEventListener.Get(pianoclose).onClick = close_clickHandler;
@@ -97,8 +97,8 @@ public class GameControl : MonoBehaviour {
 		GameObject pianoBgm = piano.transform.FindChild("Checkbox").gameObject;
 		UIEventListener.Get(pianoBgm).onClick = bgm_clickHandler;
 		
-		// 44 must equal the length of mMark and pianoSound.
-		for (int i = 0; i < 44; i++) {
+		// pianoSound must be as long as mMark.
+		for (int i = 0; i < mMark.Length; i++) {
 			GameObject key = piano.transform.FindChild("key" + i).gameObject;
 			UIEventListener.Get(key).onClick = key_clickHandler;
 		}
@@ -126,13 +126,13 @@ public class GameControl : MonoBehaviour {
 				startBoard.transform.FindChild("Bottom").GetComponent<TweenPosition>().PlayForward();
 				startBoard.transform.FindChild("Top").GetComponent<TweenPosition>().PlayForward();
 				
-				NormalGameControl pool = (NormalGameControl)Instantiate (normalGame, Vector3.zero, Quaternion.Euler (Vector3.zero));
-				pool.PassHandler += game_passHandler;
-				pool.EndHandler += game_endHandler;
-				pool.StartHandler += game_startHandler;
+				NormalGameControl game = (NormalGameControl)Instantiate (normalGame, Vector3.zero, Quaternion.Euler (Vector3.zero));
+				game.PassHandler += game_passHandler;
+				game.EndHandler += game_endHandler;
+				game.StartHandler += game_startHandler;
 				
 				GameObject obj = (GameObject)Instantiate (bottom, Vector3.zero, Quaternion.Euler (Vector3.zero));
-				obj.transform.parent = pool.transform;
+				obj.transform.parent = game.transform;
 				
 				NGUITools.SetActive(tipsBoard.gameObject, true);
 				
@@ -156,13 +156,13 @@ public class GameControl : MonoBehaviour {
 		bgMovie.transform.FindChild("Top").GetComponent<TweenPosition>().PlayReverse();
 		bgMovie.transform.FindChild("Bottom").GetComponent<TweenPosition>().PlayReverse();
 
-		NormalGameControl pool = (NormalGameControl)Instantiate (normalGame, Vector3.zero, Quaternion.Euler (Vector3.zero));
-		pool.PassHandler += game_passHandler;
-		pool.EndHandler += game_endHandler;
-		pool.StartHandler += game_startHandler;
+		NormalGameControl game = (NormalGameControl)Instantiate (normalGame, Vector3.zero, Quaternion.Euler (Vector3.zero));
+		game.PassHandler += game_passHandler;
+		game.EndHandler += game_endHandler;
+		game.StartHandler += game_startHandler;
 		
 		GameObject obj = (GameObject)Instantiate (bottom, Vector3.zero, Quaternion.Euler (Vector3.zero));
-		obj.transform.parent = pool.transform;
+		obj.transform.parent = game.transform;
 
 		NGUITools.SetActive(tipsBoard.gameObject, true);
 		
@@ -388,7 +388,6 @@ public class GameControl : MonoBehaviour {
 			mCurChar = 0;
 		}
 		
-		AudioClip audio;
 		int index;
 		// A chord plays every note up to ')' in the same tick and leaves mCurChar on ')'. The next
 		// tick's increment then moves past it.
@@ -408,8 +407,7 @@ public class GameControl : MonoBehaviour {
 						return;
 					}
 					
-					audio = pianoSound[index];
-					AudioSource.PlayClipAtPoint(audio, Vector3.zero);
+					AudioSource.PlayClipAtPoint(pianoSound[index], Vector3.zero);
 					
 					mCurChar++;
 				}
@@ -425,8 +423,7 @@ public class GameControl : MonoBehaviour {
 					return;
 				}
 				
-				audio = pianoSound[index];
-				AudioSource.PlayClipAtPoint(audio, Vector3.zero);
+				AudioSource.PlayClipAtPoint(pianoSound[index], Vector3.zero);
 				break;
 		}
 			
