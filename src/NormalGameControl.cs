@@ -16,7 +16,7 @@ public class NormalGameControl : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		
-		tileAI = (transform.FindChild(GameConfig.Tile)).GetComponent<TileAI>();
+		tileAI = transform.FindChild(GameConfig.Tile).GetComponent<TileAI>();
 		
 		spawner = transform.FindChild("Spawner").GetComponent<NormalGameSpawner>();
 		

@@ -6,7 +6,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>One test a job of PROJECT.md, through the example's scene and the player's commands.</summary>
+/// <summary>One test for each of the game's jobs, through the example's scene and the player's commands.</summary>
 public class GameTests {
 	readonly GameControl control = Build(false);
 
